@@ -1,0 +1,9 @@
+namespace Solvelin.Ace
+{
+	public enum AssemblyUsageKind
+	{
+		Ace,
+		Exe,
+		AddIn
+	}
+}
