@@ -4,6 +4,8 @@ using System.Reflection;
 using Lanralin;
 using Solvelin.Ace.Util;
 
+[assembly: Solvelin.Ace.AceAssembly]
+
 namespace Solvelin.Ace
 {
 

@@ -4,6 +4,8 @@ using System.Reflection;
 using System.Threading;
 using System.Xml;
 
+using Lanralin;
+
 using Solvelin.Ace.Util;
 
 namespace Solvelin.Ace

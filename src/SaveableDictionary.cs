@@ -119,6 +119,22 @@ namespace Solvelin.Ace
 
 		public SaveableDictionary() : base() { }
 		public SaveableDictionary(IEqualityComparer<T> comparer) : base(comparer) { }
+
+		#region ICloneable Members
+
+		/// <summary>
+		/// Needs a public parameterless constructor on the runtime type; the copy is shallow,
+		/// sharing the keys and values.
+		/// </summary>
+		public virtual object Clone()
+		{
+			var copy = GetType().GetConstructor(Type.EmptyTypes).Invoke(new object[0]) as SaveableDictionary<T, U>;
+			foreach (KeyValuePair<T, U> item in this)
+				copy.Add(item.Key, item.Value);
+			return copy;
+		}
+
+		#endregion
     }
 
 	/// <summary>
