@@ -68,9 +68,8 @@ namespace Solvelin.Ace
 				// children are moved under a fixed "KVPair" name.
 				foreach (XmlAttribute a in pairXmlElement.Attributes)
 					elem.SetAttribute(a.Name, a.Value);
-				// RemoveChild during this loop changes ChildNodes as it is walked.
-				foreach (XmlNode n in pairXmlElement.ChildNodes)
-					elem.AppendChild(pairXmlElement.RemoveChild(n));
+				while (pairXmlElement.HasChildNodes)
+					elem.AppendChild(pairXmlElement.RemoveChild(pairXmlElement.FirstChild));
 				root.AppendChild(elem);
 			}
 			
@@ -104,8 +103,8 @@ namespace Solvelin.Ace
 					XmlElement pairXmlElement = doc.CreateElement(String.Format(@"{0}", XmlConvert.EncodeName(P.GetType().FullName)));
 					foreach (XmlAttribute a in elem.Attributes)
 						pairXmlElement.SetAttribute(a.Name, a.Value);
-					foreach (XmlNode n in elem.ChildNodes)
-						pairXmlElement.AppendChild(elem.RemoveChild(n));
+					while (elem.HasChildNodes)
+						pairXmlElement.AppendChild(elem.RemoveChild(elem.FirstChild));
 
 					sh.LoadProperties(pairXmlElement);
 					// Add throws on a duplicate key, as it would on any dictionary.

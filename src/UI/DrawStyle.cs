@@ -165,7 +165,7 @@ namespace Solvelin.Ace.UI
 				if (BackColor != Color.Empty) sb = new SolidBrush(BackColor);
 				if (sb.Color != Color.Transparent)
 					g.FillRectangle(sb, new Rectangle(0, 0, 8, 8));
-				sb.Dispose();
+				if (BackColor != Color.Empty) sb.Dispose();
 				sb = new SolidBrush(ForeColor);
 				g.DrawString("A", SystemFonts.DefaultFont, sb, PointF.Empty);
 				sb.Dispose();

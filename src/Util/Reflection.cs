@@ -495,8 +495,9 @@ namespace Solvelin.Ace.Util
 			for (int i = 1; true; i++)
 			{
 				trialFileName = String.Format("{0}{1}.{2}", tgtFileName, i, ext);
-				// The counter starts at 1 and the first name for which no file exists is used.
-				if (File.Exists(trialFileName) == false)
+				// The counter starts at 1 and the first name for which no file exists in the Image
+				// folder, where the image is written, is used.
+				if (Lanralin.AceFile.Instance.GetFile(null, "Image", trialFileName) == null)
 				{
 					break;
 				}

@@ -86,6 +86,8 @@ namespace Solvelin.Ace.Util
 				{
 					throw new AceException(" time limit exceeded.");
 				}
+				// The asynchronous output may still be arriving; this wait ends with its last line.
+				process.WaitForExit();
 
 				return null;
 			}
