@@ -503,16 +503,15 @@ namespace Solvelin.Ace.UI
         {
             ToolStripItem mi = EvalLanralinMenuInfo(obj, codemi);
 
-            string methodName = m_SourceCodeManager.AddMethod(codemi.SourceCode, codemi.Command);
-            // On failed validation the normal item is discarded for a disabled error item. The
-            // method added just before stays in the generated source.
+            // On failed validation the normal item is discarded for a disabled error item, and
+            // its method is left out of the generated source.
             if (!LanralinMenuSourceManager.SourceCodeCheckOk(obj, codemi.SourceCode))
             {
                 mi = GetErrorMenu(codemi);
             }
             else
             {
-                mi.Tag = methodName;
+                mi.Tag = m_SourceCodeManager.AddMethod(codemi.SourceCode, codemi.Command);
             }
             return mi;
         }

@@ -83,15 +83,8 @@ namespace Solvelin.Ace.UI
 			{
 				// compile it
 				result = provider.CompileAssemblyFromSource( cp, fullSource );
-				// Reading CompiledAssembly can throw when the compile failed; that exception falls
-				// through to the catch below and is recorded in LastError.
-				if( result == null || result.CompiledAssembly == null )
-				{
-					UpdateLastError( "Compile error. No error info", fullSource );
-					return false;
-				}
-
-				if( result.Errors.HasErrors )
+				// Errors are read first: CompiledAssembly of a failed compile has nothing to load.
+				if( result != null && result.Errors.HasErrors )
 				{
 					// have errors
 					StringBuilder sb = new StringBuilder();
@@ -102,6 +95,12 @@ namespace Solvelin.Ace.UI
 						sb.Append( "\r\n\r\n" );
 					}
 					UpdateLastError( sb.ToString(), fullSource );
+					return false;
+				}
+
+				if( result == null || result.CompiledAssembly == null )
+				{
+					UpdateLastError( "Compile error. No error info", fullSource );
 					return false;
 				}
 			}
