@@ -34,26 +34,35 @@ namespace Solvelin.Ace
 
 		/// <summary>
 		/// The load handler is attached before the scan so no assembly can load between them
-		/// unseen; keys are lowercase so lookups ignore case.
+		/// unseen; the scan holds the dictionary's lock, which the handler waits for, and runs
+		/// once however many threads ask first. Keys are lowercase so lookups ignore case.
 		/// </summary>
 		private void InitAssemblyList()
 		{
 			using( TimedLock.Lock( this ) )
 			{
+				if( m_LoadedAssemblies != null )
+				{
+					return;
+				}
+
 				m_LoadedAssemblies = new Dictionary<String, Assembly>();
 				AppDomain dom = AppDomain.CurrentDomain;
 
-				dom.AssemblyLoad += new AssemblyLoadEventHandler( HandleAssemblyLoaded );
-
-				Assembly[] assemblies = dom.GetAssemblies();
-
-				foreach( Assembly assembly in assemblies )
+				using( TimedLock.Lock( m_LoadedAssemblies ) )
 				{
-					string assemblyName = assembly.GetName().Name.ToLower();
+					dom.AssemblyLoad += new AssemblyLoadEventHandler( HandleAssemblyLoaded );
 
-					if( !m_LoadedAssemblies.ContainsKey( assemblyName ) )
+					Assembly[] assemblies = dom.GetAssemblies();
+
+					foreach( Assembly assembly in assemblies )
 					{
-						m_LoadedAssemblies.Add( assemblyName, assembly );
+						string assemblyName = assembly.GetName().Name.ToLower();
+
+						if( !m_LoadedAssemblies.ContainsKey( assemblyName ) )
+						{
+							m_LoadedAssemblies.Add( assemblyName, assembly );
+						}
 					}
 				}
 			}
@@ -90,9 +99,12 @@ namespace Solvelin.Ace
 
 			string key = name.ToLower();
 
-			if( m_LoadedAssemblies.ContainsKey( key ) )
+			using( TimedLock.Lock( m_LoadedAssemblies ) )
 			{
-				return m_LoadedAssemblies[key];
+				if( m_LoadedAssemblies.ContainsKey( key ) )
+				{
+					return m_LoadedAssemblies[key];
+				}
 			}
 
 			return null;
@@ -194,10 +206,15 @@ namespace Solvelin.Ace
 				}
 			}
 
-			// Values with an unsupported type make SetValue throw, and the key is then left open.
-			key.SetValue( regKey, regVal );
-
-			key.Close();
+			// Values with an unsupported type make SetValue throw; the key is closed either way.
+			try
+			{
+				key.SetValue( regKey, regVal );
+			}
+			finally
+			{
+				key.Close();
+			}
 		}
 
 		private const string RegistryAppKey = @"SOFTWARE\Solvelin";

@@ -17,6 +17,7 @@ namespace Solvelin.Ace
 	public static class AceObjectsCreator
 	{
 		private static Dictionary<String, ConstructorInfo> m_ConstructorMap;
+		private static readonly object m_SyncObj = new object();
 
 		/// <summary>
 		/// Creates an instance of a specified typename
@@ -84,14 +85,15 @@ namespace Solvelin.Ace
 
 			// do we have the value ?
 			bool found = false;
+			ConstructorInfo info = null;
 			try
 			{
-				Monitor.Enter( m_ConstructorMap );
-				found = m_ConstructorMap.ContainsKey( fullTypeName );
+				Monitor.Enter( m_SyncObj );
+				found = m_ConstructorMap.TryGetValue( fullTypeName, out info );
 			}
 			finally
 			{
-				Monitor.Exit( m_ConstructorMap );
+				Monitor.Exit( m_SyncObj );
 			}
 
 			if( !found )
@@ -99,9 +101,7 @@ namespace Solvelin.Ace
 				return null;
 			}
 
-			// Read outside the lock; entries are only ever added, and a new map replaces the old
-			// one only when the cache is rebuilt.
-			return m_ConstructorMap[fullTypeName];
+			return info;
 		}
 
 		/// <summary>
@@ -123,9 +123,10 @@ namespace Solvelin.Ace
 			{
 				allTypes = asm.GetTypes();
 			}
-			catch( ReflectionTypeLoadException )
+			catch( ReflectionTypeLoadException ex )
 			{
-				return;
+				// the types that did load are still registered
+				allTypes = Array.FindAll( ex.Types, t => t != null );
 			}
 			catch( Exception ex )
 			{
@@ -165,24 +166,24 @@ namespace Solvelin.Ace
 		}
 
 		/// <summary>
-		/// builds the global constructor cache
+		/// builds the global constructor cache, once however many threads ask first
 		/// Do not lock outside this function
 		/// </summary>
 		private static void BuildCache( bool force )
 		{
-			if( m_ConstructorMap != null && !force )
-			{
-				return;
-			}
-
-			// Removed before adding so repeated builds never attach the handler twice.
-			AppDomain.CurrentDomain.AssemblyLoad -= new AssemblyLoadEventHandler( OnAssemblyLoad );
-			AppDomain.CurrentDomain.AssemblyLoad += new AssemblyLoadEventHandler( OnAssemblyLoad );
-
-			m_ConstructorMap = new Dictionary<string, ConstructorInfo>();
 			try
 			{
-				Monitor.Enter( m_ConstructorMap );
+				Monitor.Enter( m_SyncObj );
+				if( m_ConstructorMap != null && !force )
+				{
+					return;
+				}
+
+				// Removed before adding so repeated builds never attach the handler twice.
+				AppDomain.CurrentDomain.AssemblyLoad -= new AssemblyLoadEventHandler( OnAssemblyLoad );
+				AppDomain.CurrentDomain.AssemblyLoad += new AssemblyLoadEventHandler( OnAssemblyLoad );
+
+				m_ConstructorMap = new Dictionary<string, ConstructorInfo>();
 				foreach( Assembly assy in AppDomain.CurrentDomain.GetAssemblies() )
 				{
 					ExtractAceObjects( assy );
@@ -190,16 +191,24 @@ namespace Solvelin.Ace
 			}
 			finally
 			{
-				Monitor.Exit( m_ConstructorMap );
+				Monitor.Exit( m_SyncObj );
 			}
 		}
 
 		/// <summary>
-		/// New assemblies are scanned without taking the lock that BuildCache holds.
+		/// New assemblies are scanned under the lock that BuildCache and the lookups hold.
 		/// </summary>
 		static void OnAssemblyLoad( object sender, AssemblyLoadEventArgs args )
 		{
-			ExtractAceObjects( args.LoadedAssembly );
+			try
+			{
+				Monitor.Enter( m_SyncObj );
+				ExtractAceObjects( args.LoadedAssembly );
+			}
+			finally
+			{
+				Monitor.Exit( m_SyncObj );
+			}
 		}
 	}
 }

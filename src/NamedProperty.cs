@@ -134,14 +134,14 @@ namespace Solvelin.Ace
             if (this.Value == null) return selement;
             // Boxed values are compared with ==, a reference comparison, so this check does not
             // match equal defaults by value.
-            if (Type.IsValueType && Util.Reflection.GetDefaultValue(Type) == Value)
+            if (Type != null && Type.IsValueType && Util.Reflection.GetDefaultValue(Type) == Value)
             {
                 return selement;
             }
 
             // Types marked SaveAsElement are nested as a child Value element; all others are
-            // written as a string attribute.
-            Attribute saWithElementAttribute = Util.Reflection.GetAttribute(typeof(SaveAsElementAttribute), Type);
+            // written as a string attribute. Without a Type the value's own type decides.
+            Attribute saWithElementAttribute = Util.Reflection.GetAttribute(typeof(SaveAsElementAttribute), Type ?? Value.GetType());
             if (saWithElementAttribute == null)
             {
                 string val = Util.Reflection.GetPropertyString(this, "Value");

@@ -20,9 +20,8 @@ namespace Solvelin.Ace
         {
             foreach (NamedProperty np in this)
             {
-                // Matching here is case-sensitive, unlike GetValue, so a name GetValue finds may
-                // not be set; a missing name is ignored.
-                if (np.Name == propertyName)
+                // Case-insensitive, as in GetValue; a missing name is ignored.
+                if (string.Compare(np.Name, propertyName, true) == 0)
                 {
                     np.Value = value;
                     return;

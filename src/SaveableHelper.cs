@@ -137,8 +137,16 @@ namespace Solvelin.Ace
                 {
                     XmlElement propElement = doc.CreateElement(pi.Name);
                     // Strings marked to save as elements go into CDATA, which keeps markup
-                    // characters and line breaks as they are.
-                    XmlCDataSection cdata = doc.CreateCDataSection(value as string);
+                    // characters and line breaks as they are. A "]]>" cannot stand inside one
+                    // section, so the text is cut after each "]]" into sections that load joins.
+                    string text = value as string;
+                    int cut;
+                    while ((cut = text.IndexOf("]]>", StringComparison.Ordinal)) >= 0)
+                    {
+                        propElement.AppendChild(doc.CreateCDataSection(text.Substring(0, cut + 2)));
+                        text = text.Substring(cut + 2);
+                    }
+                    XmlCDataSection cdata = doc.CreateCDataSection(text);
                     propElement.AppendChild(cdata);
                     element.AppendChild(propElement);
                 }
@@ -329,7 +337,13 @@ namespace Solvelin.Ace
                     {
                         continue;
                     }
-                    value = cdata.InnerText;
+                    value = pls.XmlElement.InnerText;
+                }
+                else if (typeof(XmlElement).IsAssignableFrom(pi.PropertyType))
+                {
+                    // A saved XmlElement is restored as the child element itself.
+                    pi.SetValue(obj, childElement, null);
+                    break;
                 }
                 else
                 {

@@ -4,6 +4,8 @@ using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Xml;
 using PelriRel.Ace.UI;
 using Solvelin.Ace;
@@ -103,6 +105,24 @@ namespace Mzi.Tests
 			Assert.IsType<GridDialog>(AceObjectsCreator.CreateDialog("Mzi.Tests.GridDialog"));
 			Assert.Null(AceObjectsCreator.Create("Mzi.Tests.Nothing"));
 			Assert.Null(AceObjectsCreator.GetType("Mzi.Tests.GridView"));
+		}
+
+		[Fact]
+		public void ThreadsThatCreateFirstTogetherAllGetTheirObjects()
+		{
+			FieldInfo cache = typeof(AceObjectsCreator).GetField("m_ConstructorMap", BindingFlags.NonPublic | BindingFlags.Static);
+			for (int round = 0; round < 100; round++)
+			{
+				cache.SetValue(null, null);
+				var start = new Barrier(4);
+				Task<IMziObject>[] created = Enumerable.Range(0, 4).Select(i => Task.Factory.StartNew(() =>
+				{
+					start.SignalAndWait();
+					return AceObjectsCreator.Create("Mzi.Tests.Item");
+				}, TaskCreationOptions.LongRunning)).ToArray();
+
+				Assert.All(created, task => Assert.IsType<Item>(task.Result));
+			}
 		}
 
 		[Fact]

@@ -65,6 +65,12 @@ namespace Mzi.Tests
 
 		public string Secret { get; set; }
 
+		[Saveable, SaveAsElement]
+		public string Notes { get; set; }
+
+		[Saveable, SaveAsElement]
+		public XmlElement Extra { get; set; }
+
 		/// <summary>
 		/// Written before First, and loaded after it through DependsOn.
 		/// </summary>
@@ -108,8 +114,10 @@ namespace Mzi.Tests
 		[Fact]
 		public void ObjectRoundTripsItsSaveablePropertiesChildrenAndDependencies()
 		{
+			var extra = new XmlDocument();
+			extra.LoadXml("<extra a='1'><b /></extra>");
 			var saved = new Document { Title = "T", Pages = 3, Mood = Mood.Angry, Colour = Color.Red, Secret = "s",
-				First = new Part { Size = 1 }, Second = new Part { Size = 2 } };
+				First = new Part { Size = 1 }, Second = new Part { Size = 2 }, Notes = "<a> x[0]]]>y", Extra = extra.DocumentElement };
 
 			var loaded = RoundTrip<Document>(saved);
 
@@ -121,6 +129,8 @@ namespace Mzi.Tests
 			Assert.Equal(1, loaded.First.Size);
 			Assert.Equal(2, loaded.Second.Size);
 			Assert.True(loaded.SecondSawFirst);
+			Assert.Equal("<a> x[0]]]>y", loaded.Notes);
+			Assert.Equal(extra.DocumentElement.OuterXml, loaded.Extra.OuterXml);
 		}
 
 		[Fact]
@@ -174,7 +184,8 @@ namespace Mzi.Tests
 			{
 				new NamedProperty("count", typeof(int), 5),
 				new NamedProperty("part", typeof(Part), new Part { Size = 9 }),
-				new NamedProperty("none", typeof(string), null)
+				new NamedProperty("none", typeof(string), null),
+				new NamedProperty("untyped", null, 4)
 			};
 
 			var loaded = RoundTrip<NamedPropertyCollection>(properties);
@@ -182,6 +193,9 @@ namespace Mzi.Tests
 			Assert.Equal(5, loaded.GetValue("COUNT"));
 			Assert.Equal(9, ((Part)loaded.GetValue("part")).Size);
 			Assert.Null(loaded.GetValue("none"));
+			Assert.Equal("4", loaded.GetValue("untyped"));
+			loaded.SetValue("NONE", "set");
+			Assert.Equal("set", loaded.GetValue("none"));
 			var clone = (NamedPropertyCollection)loaded.Clone();
 			clone.SetValue("count", 6);
 			Assert.Equal(5, loaded.GetValue("count"));

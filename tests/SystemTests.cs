@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Xml;
 using Lanralin;
 using Solvelin.Ace;
@@ -28,6 +30,24 @@ namespace Mzi.Tests
 			Assert.Null(AceEnvironment.Instance.GetFromRegistry(product, "Size"));
 			Assert.Null(AceEnvironment.Instance.GetFromRegistry(product + "x", "Colour"));
 			Assert.True(AceEnvironment.Instance.XpOrHigher);
+		}
+
+		[Fact]
+		public void ThreadsThatLookUpFirstTogetherAllFindTheAssembly()
+		{
+			FieldInfo list = typeof(AceEnvironment).GetField("m_LoadedAssemblies", BindingFlags.NonPublic | BindingFlags.Instance);
+			for (int round = 0; round < 20; round++)
+			{
+				list.SetValue(AceEnvironment.Instance, null);
+				var start = new Barrier(4);
+				Task<Assembly>[] found = Enumerable.Range(0, 4).Select(i => Task.Factory.StartNew(() =>
+				{
+					start.SignalAndWait();
+					return AceEnvironment.Instance.GetLoadedAssemblyByName("mzi.tests");
+				}, TaskCreationOptions.LongRunning)).ToArray();
+
+				Assert.All(found, task => Assert.Same(GetType().Assembly, task.Result));
+			}
 		}
 
 		private static string NewFolder()

@@ -38,9 +38,8 @@ namespace Solvelin
         /// <returns></returns>
         public override bool Equals(object obj)
         {
-            if (obj == null) return false;
+            if (!(obj is Pair<T, U>)) return false;
 
-            // A non-Pair argument throws an InvalidCastException instead of returning false.
             return Equals((Pair<T, U>)obj);
         }
 
@@ -164,7 +163,7 @@ namespace Solvelin
         /// <returns></returns>
         public override bool Equals(object obj)
         {
-            if (obj == null) return false;
+            if (!(obj is CPair<T, U>)) return false;
 
             return Equals((CPair<T, U>)obj);
         }
@@ -252,7 +251,7 @@ namespace Solvelin
         /// <returns></returns>
         public override bool Equals(object obj)
         {
-            if (obj == null) return false;
+            if (!(obj is Triplet<T, U, V>)) return false;
 
             return Equals((Triplet<T, U, V>)obj);
         }
