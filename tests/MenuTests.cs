@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -160,6 +161,30 @@ namespace Mzi.Tests
 		{
 			Assert.Equal("Open(file 1)", ShowAndThen(strip => strip.Items["Open"].PerformClick()));
 			Assert.Equal("", ShowAndThen(strip => { }));
+		}
+
+		[Fact]
+		public void MenuThatDoesNotOpenIsNotWaitedFor()
+		{
+			ContextMenuStrip strip = Load().GetObjectMenus(new MenuTarget(), "main");
+			CancelEventHandler cancel = (s, e) => e.Cancel = true;
+			bool waited = false;
+			strip.Opening += cancel;
+			using (var timer = new Timer { Interval = 1000 })
+			{
+				timer.Tick += (s, e) =>
+				{
+					timer.Stop();
+					waited = true;
+					strip.Opening -= cancel;
+					strip.Show();
+					strip.Close();
+				};
+				timer.Start();
+				Assert.Equal("", LanralinMenuManager.Instance.ShowMenu(new MenuTarget(), "main", new Point(10, 10)));
+			}
+			strip.Opening -= cancel;
+			Assert.False(waited);
 		}
 
 		[Fact]

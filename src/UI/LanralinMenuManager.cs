@@ -782,7 +782,7 @@ namespace Solvelin.Ace.UI
 
             // A name between dollar signs with no opening parenthesis is read as a property, e.g.
             // "$IsLocked$". A leading "!" negates the value.
-            Match m = Regex.Match(ret, @"(?<not>!)?\$(?<prop>[^\(]+)\$");
+            Match m = Regex.Match(ret, @"(?<not>!)?\$(?<prop>[^\(\$]+)\$");
             if (m.Success)
             {
                 propName = m.Groups["prop"].Value;
@@ -890,8 +890,8 @@ namespace Solvelin.Ace.UI
             m_ClickedCommand = @"";
             ContextMenuStrip cms = GetObjectMenus(obj, controlName, component);
 
-            // Closed must be attached before Show, because the wait loop ends only when this
-            // handler clears the flag.
+            // Closed must be attached before Show, because the wait loop ends when this handler
+            // clears the flag, or when the menu is no longer shown.
             cms.Closed += OnContextMenuStripClosed;
             if (control == null)
                 control = obj as Control;
@@ -901,6 +901,8 @@ namespace Solvelin.Ace.UI
             {
                 try
                 {
+                    // Set before Show, so a menu that closes during Show is not waited for.
+                    m_WaitingForClosingMenu = true;
                     if (control == null)
                         cms.Show(at.X, at.Y);
                     else
@@ -933,10 +935,9 @@ namespace Solvelin.Ace.UI
         }
         private void WaitForClosingMenu()
         {
-            m_WaitingForClosingMenu = true;
-            // Busy loop with DoEvents. It runs on the UI thread and exits only through
-            // OnContextMenuStripClosed.
-            while (m_WaitingForClosingMenu)
+            // Busy loop with DoEvents. It runs on the UI thread and exits through
+            // OnContextMenuStripClosed, or at once when the menu did not open.
+            while (m_WaitingForClosingMenu && m_ContextMenuStrip.Visible)
             {
                 Application.DoEvents();
             }
