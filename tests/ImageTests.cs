@@ -55,6 +55,13 @@ namespace Mzi.Tests
 			Assert.Null(ImageLoader.LoadOrNull("still-no-such-image.png"));
 			Assert.Equal(new Size(16, 16), ImageLoader.GetImageForType(typeof(DrawStyle)).Size);
 			Assert.Equal(8, ImageLoader.GetImageForObject(new DrawStyle()).Width);
+
+			Bitmap halves = Filled(Color.Red, 2);
+			halves.SetPixel(1, 0, Color.Blue);
+			WriteImage("halves.png", halves);
+			Image mirrored = ImageLoader.LoadAndRotate("halves.png", true);
+			Assert.Equal(Color.Blue.ToArgb(), ((Bitmap)mirrored).GetPixel(0, 0).ToArgb());
+			Assert.Equal(Color.Red.ToArgb(), ((Bitmap)ImageLoader.Load("halves.png")).GetPixel(0, 0).ToArgb());
 		}
 
 		[Fact]

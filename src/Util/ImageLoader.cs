@@ -229,7 +229,11 @@ namespace Solvelin.Ace.Util
 			Bitmap result = null;
 			try
 			{
-				result = new Bitmap(stream);
+				// The bitmap reads its data from the stream for as long as it lives, so the
+				// response is copied into memory that stays open with it.
+				MemoryStream memory = new MemoryStream();
+				stream.CopyTo(memory);
+				result = new Bitmap(memory);
 				if ((result != null))
 				{
 					if (makeTransparent)
@@ -308,8 +312,8 @@ namespace Solvelin.Ace.Util
 			Image image = Load(imageString);
 			if (rightToLeft && image != null)
 			{
-				// Flips the cached instance. Every other holder of this image sees the mirrored
-				// version, and a second call flips it back.
+				// Flips a copy, so the cached instance that other holders share stays as it is.
+				image = (Image)image.Clone();
 				image.RotateFlip(RotateFlipType.RotateNoneFlipX);
 			}
 
@@ -511,7 +515,8 @@ namespace Solvelin.Ace.Util
 					// This error was encountered when loading an image, and then trying to save it to a file.
 					// The error indicated that the bitmap expects values to remain in the underlying stream.
 					// Too bad it didn't just pull them into memory instead.
-					return new Bitmap(bmp);
+					using (bmp)
+						return new Bitmap(bmp);
 				}
 				else
 				{

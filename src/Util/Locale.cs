@@ -51,7 +51,9 @@ namespace Solvelin.Ace.Util {
       if (r == null) {
         return;
       }
-      m_HebResourceManagers.Add(r);
+      lock (m_HebResourceManagers) {
+        m_HebResourceManagers.Add(r);
+      }
     }
     private static string GetHebResourceBaseName(Assembly assembly) {
       try {
@@ -75,7 +77,12 @@ namespace Solvelin.Ace.Util {
     /// wins. With none found, the key itself is returned.
     /// </summary>
     public static string GetString(string str) {
-      foreach (ResourceManager r in m_HebResourceManagers) {
+      ResourceManager[] managers;
+      // A copy is read, so a bundle added by an assembly loading meanwhile does not break the loop.
+      lock (m_HebResourceManagers) {
+        managers = m_HebResourceManagers.ToArray();
+      }
+      foreach (ResourceManager r in managers) {
         try {
           string o = r.GetString(str);
           if (!String.IsNullOrEmpty(o)) {

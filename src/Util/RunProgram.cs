@@ -111,6 +111,10 @@ namespace Solvelin.Ace.Util
 				// Null means success. Otherwise the exception message is returned for display.
 				return exc.Message;
 			}
+			finally
+			{
+				process.Dispose();
+			}
 		}
 
 		private void ProcessOutputReceivedToArray(object sender, DataReceivedEventArgs e)
