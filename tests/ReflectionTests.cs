@@ -4,8 +4,6 @@ using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
-using System.Threading.Tasks;
 using System.Xml;
 using PelriRel.Ace.UI;
 using Solvelin.Ace;
@@ -114,14 +112,9 @@ namespace Mzi.Tests
 			for (int round = 0; round < 100; round++)
 			{
 				cache.SetValue(null, null);
-				var start = new Barrier(4);
-				Task<IMziObject>[] created = Enumerable.Range(0, 4).Select(i => Task.Factory.StartNew(() =>
-				{
-					start.SignalAndWait();
-					return AceObjectsCreator.Create("Mzi.Tests.Item");
-				}, TaskCreationOptions.LongRunning)).ToArray();
+				IMziObject[] created = OnFourThreadsAtOnce(() => AceObjectsCreator.Create("Mzi.Tests.Item"));
 
-				Assert.All(created, task => Assert.IsType<Item>(task.Result));
+				Assert.All(created, item => Assert.IsType<Item>(item));
 			}
 		}
 

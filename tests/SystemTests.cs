@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
-using System.Threading.Tasks;
 using System.Xml;
 using Lanralin;
 using Solvelin.Ace;
@@ -39,14 +38,9 @@ namespace Mzi.Tests
 			for (int round = 0; round < 20; round++)
 			{
 				list.SetValue(AceEnvironment.Instance, null);
-				var start = new Barrier(4);
-				Task<Assembly>[] found = Enumerable.Range(0, 4).Select(i => Task.Factory.StartNew(() =>
-				{
-					start.SignalAndWait();
-					return AceEnvironment.Instance.GetLoadedAssemblyByName("mzi.tests");
-				}, TaskCreationOptions.LongRunning)).ToArray();
+				Assembly[] found = OnFourThreadsAtOnce(() => AceEnvironment.Instance.GetLoadedAssemblyByName("mzi.tests"));
 
-				Assert.All(found, task => Assert.Same(GetType().Assembly, task.Result));
+				Assert.All(found, assembly => Assert.Same(GetType().Assembly, assembly));
 			}
 		}
 

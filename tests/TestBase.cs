@@ -1,5 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Lanralin;
 using Xunit;
@@ -25,6 +28,20 @@ namespace Mzi.Tests
 		protected static string AppData
 		{
 			get { return AceFile.Instance.AceAppData; }
+		}
+
+		/// <summary>
+		/// Runs the call on four threads released together, and gives each one's result.
+		/// </summary>
+		protected static T[] OnFourThreadsAtOnce<T>(Func<T> call)
+		{
+			var start = new Barrier(4);
+			Task<T>[] tasks = Enumerable.Range(0, 4).Select(i => Task.Factory.StartNew(() =>
+			{
+				start.SignalAndWait();
+				return call();
+			}, TaskCreationOptions.LongRunning)).ToArray();
+			return tasks.Select(task => task.Result).ToArray();
 		}
 	}
 }
