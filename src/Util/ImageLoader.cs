@@ -22,35 +22,7 @@ namespace Solvelin.Ace.Util
 		/// rewritten name instead of the one passed in.
 		/// </summary>
 		public delegate void ImageNameEventHandler(object sender, ref string imageName);
-		private static ImageNameEventHandler m_GetImageName;
-		public static event ImageNameEventHandler GetImageName
-		{
-			// Lock-free subscribe: retry Combine until CompareExchange confirms no other thread
-			// replaced the delegate between the read and the write.
-			add
-			{
-				ImageNameEventHandler current = m_GetImageName;
-				ImageNameEventHandler original;
-				do
-				{
-					original = current;
-					ImageNameEventHandler combined = (ImageNameEventHandler)System.Delegate.Combine(original, value);
-					current = System.Threading.Interlocked.CompareExchange<ImageNameEventHandler>(ref m_GetImageName, combined, original);
-				} while ((object)current != (object)original);
-			}
-			// Same compare-and-swap loop as add, so a concurrent add or remove is never lost.
-			remove
-			{
-				ImageNameEventHandler current = m_GetImageName;
-				ImageNameEventHandler original;
-				do
-				{
-					original = current;
-					ImageNameEventHandler combined = (ImageNameEventHandler)System.Delegate.Remove(original, value);
-					current = System.Threading.Interlocked.CompareExchange<ImageNameEventHandler>(ref m_GetImageName, combined, original);
-				} while ((object)current != (object)original);
-			}
-		}
+		public static event ImageNameEventHandler GetImageName;
 		#endregion Event GetImageName
 
 		/// <summary>
@@ -90,7 +62,7 @@ namespace Solvelin.Ace.Util
 		/// </summary>
 		public static Image Load(string source, bool makeTransparent)
 		{
-			if ((string.IsNullOrEmpty(source)))
+			if (string.IsNullOrEmpty(source))
 				return null;
 
 			// The placeholder is cached only when both the mapped and the unmapped lookups fail.
@@ -118,7 +90,7 @@ namespace Solvelin.Ace.Util
 		/// </summary>
 		public static Image LoadOrNull(string source, bool makeTransparent = false)
 		{
-			if ((string.IsNullOrEmpty(source)))
+			if (string.IsNullOrEmpty(source))
 				return null;
 
 			Image img = Load(source, makeTransparent, true);
@@ -133,10 +105,10 @@ namespace Solvelin.Ace.Util
 		/// </summary>
 		private static System.Drawing.Image Load(string source, bool makeTransparent, bool useImageMapping)
 		{
-			if (useImageMapping && m_GetImageName != null)
-				m_GetImageName(null, ref source);
+			if (useImageMapping && GetImageName != null)
+				GetImageName(null, ref source);
 
-			if ((string.IsNullOrEmpty(source)))
+			if (string.IsNullOrEmpty(source))
 				return null;
 
 			// The whole search runs under the cache lock, including file and network access. A
@@ -148,10 +120,8 @@ namespace Solvelin.Ace.Util
 				if (m_LoadedImages.ContainsKey(source))
 					return m_LoadedImages[source];
 
-				Image image = null;
-
-				image = LoadImageFromFile(source, makeTransparent);
-				if (image != (Image)null)
+				Image image = LoadImageFromFile(source, makeTransparent);
+				if (image != null)
 				{
 					m_LoadedImages[source] = image;
 					image.Tag = source;
@@ -172,7 +142,7 @@ namespace Solvelin.Ace.Util
 				if (source_is_url)
 				{
 					image = LoadImageFromUrl(source, makeTransparent);
-					if (image != (Image)null)
+					if (image != null)
 					{
 						m_LoadedImages[source] = image;
 						image.Tag = source;
@@ -193,8 +163,7 @@ namespace Solvelin.Ace.Util
 		///<summary>Load an image from a base64 string.</summary>
 		private static Image LoadImageFromBase64String(string source, bool makeTransparent)
 		{
-			Image image = ConvertFromBase64(source, makeTransparent);
-			return image;
+			return ConvertFromBase64(source, makeTransparent);
 		}
 
 		private static Image LoadImageFromUrl(string source, bool makeTransparent)
@@ -234,7 +203,7 @@ namespace Solvelin.Ace.Util
 				MemoryStream memory = new MemoryStream();
 				stream.CopyTo(memory);
 				result = new Bitmap(memory);
-				if ((result != null))
+				if (result != null)
 				{
 					if (makeTransparent)
 					{
@@ -459,7 +428,7 @@ namespace Solvelin.Ace.Util
 				// new Bitmap(path) keeps the file open until the bitmap is disposed. Cached images
 				// therefore hold their files open.
 				result = new Bitmap(fpath);
-				if ((result != null))
+				if (result != null)
 				{
 					if (makeTransparent)
 					{
@@ -496,9 +465,8 @@ namespace Solvelin.Ace.Util
 			{
 				if (assembly == null)
 					throw new AceNullParameterException("assembly");
-				Stream imgStream = null;
 				Bitmap bmp = null;
-				imgStream = assembly.GetManifestResourceStream(resourceFullName);
+				Stream imgStream = assembly.GetManifestResourceStream(resourceFullName);
 				if (imgStream != null)
 				{
 					bmp = new Bitmap(imgStream);
@@ -539,9 +507,8 @@ namespace Solvelin.Ace.Util
 			{
 				if (assembly == null)
 					throw new AceNullParameterException("assembly");
-				Stream imgStream = null;
 				Cursor cur = null;
-				imgStream = assembly.GetManifestResourceStream(resourceFullName);
+				Stream imgStream = assembly.GetManifestResourceStream(resourceFullName);
 				if (imgStream != null)
 				{
 					cur = new Cursor(imgStream);
@@ -571,7 +538,6 @@ namespace Solvelin.Ace.Util
 			Cursor cursor = null;
 			if (m_LoadedCursors.TryGetValue(source, out cursor))
 				return cursor;
-			cursor = null;
 
 			try
 			{
@@ -626,7 +592,7 @@ namespace Solvelin.Ace.Util
 
 			var assemblyName = split[1];
 			Assembly assembly = null;
-			if (AceEnvironment.Instance != (AceEnvironment)null)
+			if (AceEnvironment.Instance != null)
 			{
 				assembly = AceEnvironment.Instance.GetLoadedAssemblyByName(assemblyName);
 			}
@@ -634,7 +600,7 @@ namespace Solvelin.Ace.Util
 			{
 				assembly = GetLoadedAssemblyByName(assemblyName);
 			}
-			if ((assembly == (Assembly)null))
+			if (assembly == null)
 			{
 				Lanralin.Logger.WriteInfo("Assembly " + assemblyName + " is not loaded");
 				return null;
@@ -698,7 +664,7 @@ namespace Solvelin.Ace.Util
 				// A decoded image that is not a Bitmap (such as a metafile) gives null without an
 				// error being logged.
 				result = Image.FromStream(ms) as Bitmap;
-				if ((result != null))
+				if (result != null)
 				{
 					if (makeTransparent)
 					{
@@ -720,7 +686,7 @@ namespace Solvelin.Ace.Util
 		/// </summary>
 		public static Icon LoadIcon(string source)
 		{
-			if ((string.IsNullOrEmpty(source)))
+			if (string.IsNullOrEmpty(source))
 				return null;
 
 			// look it up...
@@ -729,7 +695,6 @@ namespace Solvelin.Ace.Util
 				return icon;
 
 			// it's not there... (store null-result in end of this method)
-			icon = null;
 
 			string fpath = FindFilePath(source, true);
 			// failure of finding the file in any supported way yields a null icon
@@ -754,7 +719,7 @@ namespace Solvelin.Ace.Util
 		public static Cursor LoadCustomCursor(string path)
 		{
 			var curHandle = LoadCursorFromFile(path);
-			if ((curHandle == IntPtr.Zero))
+			if (curHandle == IntPtr.Zero)
 			{
 				throw new System.ComponentModel.Win32Exception();
 			}
