@@ -54,9 +54,7 @@ namespace Solvelin.Ace
 
         public virtual bool Remove(Tkey key)
         {
-            bool result = m_Dictionary.Remove(key);
-
-            return result;
+            return m_Dictionary.Remove(key);
         }
 
         public bool TryGetValue(Tkey key, out Tvalue value)

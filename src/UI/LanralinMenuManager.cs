@@ -766,8 +766,7 @@ namespace Solvelin.Ace.UI
             PropertyInfo pi = obj.GetType().GetProperty(prop, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
             if (pi == null)
                 return null;
-            object val = pi.GetValue(obj, null);
-            return val;
+            return pi.GetValue(obj, null);
         }
         private static string EvalProperty(object obj, string val)
         {

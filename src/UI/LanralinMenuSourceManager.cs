@@ -114,8 +114,7 @@ namespace " + NameSpace + @"
             // The file name follows the compiled class name, so managers for different target
             // types write separate files while managers for the same type overwrite each other's.
             string p = Path.Combine("Compile", CompiledObjectName + ".cs");
-            bool ok = Lanralin.AceFile.Instance.TryWriteUserFile(null, p, SourceCode);
-            return ok;
+            return Lanralin.AceFile.Instance.TryWriteUserFile(null, p, SourceCode);
         }
 
         /// <summary>

@@ -933,8 +933,7 @@ namespace Solvelin.Ace.Util
 			{
 				return null;
 			}
-			Object val = Activator.CreateInstance(t);
-			return val;
+			return Activator.CreateInstance(t);
 		}
 
 		#endregion
